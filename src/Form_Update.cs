@@ -119,9 +119,7 @@ namespace NewUpdater {
 		/// </summary>
 		/// <param name="str">进度条文本</param>
 		private void SetProgressBarText(string str) {
-			// This sets the label directly, not through SetStr, even though it is called from the
-			// worker thread.
-			label_UpdateMsg.Text = str;
+			SetStr(label_UpdateMsg, str);
 		}
 
 		/// <summary>

@@ -43,11 +43,35 @@ namespace NewUpdater {
 		public Form_Update(Form_Main form) {
 			InitializeComponent();
 			fm = form;
+			NewUpdateThread();
+		}
+
+		/// <summary>
+		/// 创建升级线程
+		/// </summary>
+		private void NewUpdateThread() {
 			// This is a background thread, so it does not keep the process alive once the main
 			// form closes.
 			trd_update = new Thread(new ThreadStart(UpdateThread));
 			trd_update.IsBackground = true;
 			trd_update.Priority = ThreadPriority.AboveNormal;
+		}
+
+		/// <summary>
+		/// 结束升级
+		/// </summary>
+		private void EndUpdate() {
+			// Hides this form and enables the main form on the UI thread, then prepares a fresh
+			// thread for the next update, as a Thread runs once.
+			if (InvokeRequired) {
+				try {
+					Invoke(new MethodInvoker(EndUpdate));
+				} catch { }
+			} else {
+				Visible = false;
+				fm.Enabled = true;
+				NewUpdateThread();
+			}
 		}
 
 		protected override void OnHandleCreated(EventArgs e) {
@@ -126,16 +150,15 @@ namespace NewUpdater {
 		/// 升级行为线程
 		/// </summary>
 		public void UpdateThread() {
-			// The main form stays disabled during the update. Only the no-device path in this
-			// method enables it again.
+			// The main form stays disabled during the update. Every way out of this method
+			// enables it again through EndUpdate.
 			fm.Enabled = false;
 			//升级前切换设备
 			Thread.Sleep(20);
 			Application.DoEvents();
 			if (hid_bloader.SpecifiedDevice == null) {
 				MessageBox.Show("Error:Device not connect!", "Error");
-				Visible = false;
-				fm.Enabled = true;
+				EndUpdate();
 				return;
 			}
 			uint i, j;
@@ -180,8 +203,10 @@ namespace NewUpdater {
 					if (MessageBox.Show("No respond after send reset command! Ignore?\n\rYou can try unplug/plug the device before click OK.",
 							 "Warning", MessageBoxButtons.OKCancel) == DialogResult.OK)
 						break;
-					else
+					else {
+						EndUpdate();
 						return;
+					}
 				}
 			}
 			SetProgressBarText("Updating...");
@@ -214,8 +239,10 @@ namespace NewUpdater {
 					if (MessageBox.Show("No respond after send the Key! Ignore?\n\rThe Key is important, the device may stop working without it." ,
 						"Warning", MessageBoxButtons.OKCancel) == DialogResult.OK)
 						break;
-					else
+					else {
+						EndUpdate();
 						return;
+					}
 				}
 			}
 			SetProgressBarText("Prepareing Update...");
@@ -294,6 +321,7 @@ namespace NewUpdater {
 					// all resends.
 					if (sa.Seconds > 15) {
 						MessageBox.Show("Time out!", "Err!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+						EndUpdate();
 						return;
 					}
 					UInt64 hert = 0;
@@ -324,6 +352,7 @@ namespace NewUpdater {
 			send_usb[8] = 0x45;
 			hid_bloader.SpecifiedDevice.SendData(send_usb);
 			MessageBox.Show("Update Successful!", "Done", MessageBoxButtons.OK, MessageBoxIcon.Information);
+			EndUpdate();
 		}
 
 		private void usb_OnDataRecieved(object sender, DataRecievedEventArgs args) {

@@ -35,6 +35,7 @@ namespace NewUpdater.Tests {
 			if (device != null && !device.HasExited)
 				device.Kill();
 			fm.Invoke(new MethodInvoker(() => { fu.Close(); fm.Close(); }));
+			Directory.Delete(dir, true);
 		}
 
 		private void PlugDevice() {

@@ -18,7 +18,19 @@ namespace UsbDevice {
 			for (int a = 0; a + 1 < args.Length; a += 2)
 				opt[args[a]] = args[a + 1];
 			int pid = int.Parse(opt["--pid"]);
-			string version = opt["--version"].Substring(0, Math.Min(19, opt["--version"].Length));
+			// The answer to ACKCAL. ADC value (bytes 5..8) stays 0; serial big-endian, counters
+			// little-endian, version at most 19 bytes.
+			byte[] status = new byte[65];
+			Put(status, 1, "ADC5");
+			Put(status, 9, "READYSER");
+			byte[] serial = BitConverter.GetBytes(Convert.ToUInt32(opt["--serial"], 16));
+			Array.Reverse(serial);
+			serial.CopyTo(status, 17);
+			Put(status, 21, "DT" + opt["--version"].Substring(0, Math.Min(19, opt["--version"].Length)));
+			Put(status, 42, "LOG");
+			BitConverter.GetBytes(uint.Parse(opt["--pcnt"])).CopyTo(status, 46);
+			BitConverter.GetBytes(uint.Parse(opt["--errcount"])).CopyTo(status, 50);
+			BitConverter.GetBytes(uint.Parse(opt["--overcount"])).CopyTo(status, 54);
 			MemoryStream flash = new MemoryStream();
 			byte[] key = new byte[32];
 			TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(Environment.GetEnvironmentVariable("USBHID_PORT") ?? "5705"));
@@ -34,17 +46,7 @@ namespace UsbDevice {
 						string cmd = Encoding.ASCII.GetString(report, 1, 8);
 						byte[] answer = new byte[65];
 						if (cmd.StartsWith("ACKCAL")) {
-							// ADC value (bytes 5..8) stays 0; serial big-endian, counters little-endian.
-							Put(answer, 1, "ADC5");
-							Put(answer, 9, "READYSER");
-							byte[] serial = BitConverter.GetBytes(Convert.ToUInt32(opt["--serial"], 16));
-							Array.Reverse(serial);
-							serial.CopyTo(answer, 17);
-							Put(answer, 21, "DT" + version);
-							Put(answer, 42, "LOG");
-							BitConverter.GetBytes(uint.Parse(opt["--pcnt"])).CopyTo(answer, 46);
-							BitConverter.GetBytes(uint.Parse(opt["--errcount"])).CopyTo(answer, 50);
-							BitConverter.GetBytes(uint.Parse(opt["--overcount"])).CopyTo(answer, 54);
+							answer = status;
 							Console.WriteLine("ACKCAL: sent the status.");
 						} else if (cmd == "NEEDUPDA") {
 							flash = new MemoryStream();

@@ -253,7 +253,9 @@ namespace NewUpdater {
 			send_usb[3] = UCMD_WRAP[2];
 			send_usb[4] = UCMD_WRAP[3];
 			// Sends the firmware in 512-byte blocks. Bytes 5..8 carry the block offset, low byte
-			// first, and byte 13 carries the number of 64-byte reports that follow.
+			// first, and byte 13 carries the number of 64-byte reports that follow. The firmware is
+			// padded with zeros to whole reports, so its last bytes are sent too.
+			Array.Resize(ref upfw, (upfw.Length + 63) / 64 * 64);
 			for (i = 0; i < upfw.Length; i += 512) {
 				send_usb[8] = (byte)((i >> 24) & 0xff);
 				send_usb[7] = (byte)((i >> 16) & 0xff);

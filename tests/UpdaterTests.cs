@@ -102,6 +102,8 @@ namespace NewUpdater.Tests {
 			CloseBox("Done");
 			WaitForUpdateEnd();
 			WaitFor(() => File.Exists(flash + ".key"));
+			// The firmware goes in whole 64-byte reports, the last one padded with zeros.
+			Array.Resize(ref firmware, (firmware.Length + 63) / 64 * 64);
 			Assert.Equal(firmware, File.ReadAllBytes(flash));
 			Assert.Equal(key, File.ReadAllBytes(flash + ".key"));
 		}
@@ -141,6 +143,8 @@ namespace NewUpdater.Tests {
 			UpdateAndCheckFlash(Bytes(1216), Bytes(32));
 			// A second update in the same run gets a fresh thread.
 			UpdateAndCheckFlash(Bytes(1024), Bytes(32));
+			// A last block of 488 bytes, not a whole number of reports.
+			UpdateAndCheckFlash(Bytes(1000), Bytes(32));
 		}
 
 		[Fact]

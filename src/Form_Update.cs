@@ -33,7 +33,7 @@ namespace NewUpdater {
 		private byte[] fw = null;           //接收数据缓冲
 		private volatile uint rb = 0xffffffff;      //下位机返回的已接收地址
 		private volatile byte[] block = new byte[64512 / 32]; //接收64512BYTE,按照32划分为2016块
-		private volatile byte[] wrdone;      //字写入完成
+		private volatile byte[] wrdone = new byte[64512 / 32];      //字写入完成
 
 		//线程
 		public Thread trd_update;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -83,6 +84,12 @@ namespace NewUpdater.Tests {
 			fm.Invoke(new MethodInvoker(() => fm.StartUpdate(Path.Combine(dir, "fw"), Path.Combine(dir, "key"))));
 		}
 
+		// Hands a report to the update window as its HID port does, on the UI thread.
+		private void Receive(byte[] report) {
+			MethodInfo received = typeof(Form_Update).GetMethod("usb_OnDataRecieved", BindingFlags.NonPublic | BindingFlags.Instance);
+			fu.Invoke(new MethodInvoker(() => received.Invoke(fu, new object[] { null, new UsbLibrary.DataRecievedEventArgs(report) })));
+		}
+
 		private static void CloseBox(string caption) {
 			Form box = null;
 			WaitFor(() => (box = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.Text == caption)) != null);
@@ -145,6 +152,15 @@ namespace NewUpdater.Tests {
 			UpdateAndCheckFlash(Bytes(1024), Bytes(32));
 			// A last block of 488 bytes, not a whole number of reports.
 			UpdateAndCheckFlash(Bytes(1000), Bytes(32));
+		}
+
+		[Fact]
+		public void DeviceReportsAreTaken() {
+			StartMain();
+			byte[] report = new byte[65];
+			Encoding.ASCII.GetBytes("WERR").CopyTo(report, 1);
+			BitConverter.GetBytes(32256).CopyTo(report, 5);
+			Receive(report);
 		}
 
 		[Fact]

@@ -442,13 +442,13 @@ namespace NewUpdater {
 					&& (byte)args.data[3] == UCMD_RDAP[2] && (byte)args.data[4] == UCMD_RDAP[3]) {//地址数据检查
 					if (fw == null)
 						fw = new byte[128 * 992];
-					uint addr = args.data[1];
+					uint addr = args.data[8];
 					addr <<= 8;
-					addr |= args.data[2];
+					addr |= args.data[7];
 					addr <<= 8;
-					addr |= args.data[3];
+					addr |= args.data[6];
 					addr <<= 8;
-					addr |= args.data[4];
+					addr |= args.data[5];
 					// The limit 64480 = 64512 - 32 keeps all 32 copied bytes inside the 64512-byte
 					// range. The block index addr/32 then stays within 0..2015.
 					if (addr <= 64480) {

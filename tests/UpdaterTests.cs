@@ -157,9 +157,14 @@ namespace NewUpdater.Tests {
 		[Fact]
 		public void DeviceReportsAreTaken() {
 			StartMain();
+			// Read-back data for address 32256, low byte first, moves the progress bar to 50%.
 			byte[] report = new byte[65];
-			Encoding.ASCII.GetBytes("WERR").CopyTo(report, 1);
+			Encoding.ASCII.GetBytes("RDAP").CopyTo(report, 1);
 			BitConverter.GetBytes(32256).CopyTo(report, 5);
+			Receive(report);
+			Assert.Equal(50, ((ProgressBar)fu.Controls["progressBar1"]).Value);
+			// A write error at the same address.
+			Encoding.ASCII.GetBytes("WERR").CopyTo(report, 1);
 			Receive(report);
 		}
 

@@ -150,9 +150,9 @@ namespace NewUpdater {
 		/// 升级行为线程
 		/// </summary>
 		public void UpdateThread() {
-			// The main form stays disabled during the update. Every way out of this method
-			// enables it again through EndUpdate.
-			fm.Enabled = false;
+			// The main form stays disabled during the update. It is disabled on the UI thread, and
+			// every way out of this method enables it again there through EndUpdate.
+			Invoke(new MethodInvoker(delegate { fm.Enabled = false; }));
 			//升级前切换设备
 			Thread.Sleep(20);
 			Application.DoEvents();

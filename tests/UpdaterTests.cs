@@ -146,12 +146,16 @@ namespace NewUpdater.Tests {
 			PlugDevice();
 			StartMain();
 			WaitForLabel("label_Usb_Status", "Device Connected.");
+			// The update disables and enables the main window on its own thread.
+			bool offThread = false;
+			fm.EnabledChanged += delegate { offThread |= fm.InvokeRequired; };
 			// Two full 512-byte blocks and a last one of three 64-byte reports.
 			UpdateAndCheckFlash(Bytes(1216), Bytes(32));
 			// A second update in the same run gets a fresh thread.
 			UpdateAndCheckFlash(Bytes(1024), Bytes(32));
 			// A last block of 488 bytes, not a whole number of reports.
 			UpdateAndCheckFlash(Bytes(1000), Bytes(32));
+			Assert.False(offThread);
 		}
 
 		[Fact]

@@ -167,7 +167,7 @@ namespace NewUpdater.Tests {
 			BitConverter.GetBytes(32256).CopyTo(report, 5);
 			Receive(report);
 			Assert.Equal(50, ((ProgressBar)fu.Controls["progressBar1"]).Value);
-			// A write error at the same address.
+			// A write error report at the same address is taken without an exception.
 			Encoding.ASCII.GetBytes("WERR").CopyTo(report, 1);
 			Receive(report);
 		}

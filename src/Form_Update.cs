@@ -299,8 +299,8 @@ namespace NewUpdater {
 				send_usb[11] = (byte)((checksum >> 16) & 0xff);
 				send_usb[10] = (byte)((checksum >> 8) & 0xff);
 				send_usb[9] = (byte)((checksum >> 0) & 0xff);
-				int RNAL;
-				DateTime dtx = DateTime.Now;
+				int percent;
+				DateTime blockstart = DateTime.Now;
 				// The whole block, header and data, is resent until the device's acknowledged
 				// offset in rb equals this block's offset i.
 				do {
@@ -315,33 +315,33 @@ namespace NewUpdater {
 						hid_bloader.SpecifiedDevice.SendData(buf_ctrl_usb);
 					}
 					//更新进度条
-					RNAL = (int)((i * 100) / upfw.Length);
-					SetPro(RNAL);
+					percent = (int)((i * 100) / upfw.Length);
+					SetPro(percent);
 
-					TimeSpan sa = DateTime.Now - dtx;
+					TimeSpan elapsed = DateTime.Now - blockstart;
 					// The timeout is measured from the first send of this block, so it includes
 					// all resends.
-					if (sa.Seconds > 15) {
+					if (elapsed.Seconds > 15) {
 						MessageBox.Show("Time out!", "Err!", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						EndUpdate();
 						return;
 					}
-					UInt64 hert = 0;
+					UInt64 polls = 0;
 					// Polls for the acknowledgement about 3000 times at 1 ms each, then falls out
 					// so the outer loop resends the block.
 					while (rb != i) {
 						hid_bloader.SpecifiedDevice.CreateInputReport();
 						System.Threading.Thread.Sleep(1);
 						Application.DoEvents();
-						hert++;
-						if (hert > 3000) break;
+						polls++;
+						if (polls > 3000) break;
 					}
 				}
 				while (rb != i);
 				// Resets rb to a value no block offset can take, so the acknowledgement for this
 				// block cannot satisfy the wait for the next one.
 				rb = 0xFFFFFFFF;
-				SetProgressBarText("Updating..." + RNAL.ToString() + "%");
+				SetProgressBarText("Updating..." + percent.ToString() + "%");
 			}
 			// This end command is sent once, after every block has been acknowledged.
 			send_usb[1] = 0x44;

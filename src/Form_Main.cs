@@ -28,8 +28,8 @@ namespace NewUpdater {
 			set { label_FVersion.Text = "Version: " + value; }
 		}
 
-		public string Series {
-			set { label_Series.Text = "Serial: " + value; }
+		public string Serial {
+			set { label_Serial.Text = "Serial: " + value; }
 		}
 
 		public string Pcnt {
@@ -69,7 +69,7 @@ namespace NewUpdater {
 		#region Windows Form Designer generated code
 		public Label label_Usb_Status;
 		private Label label_FVersion;
-		private Label label_Series;
+		private Label label_Serial;
 		private Label label_Pcnt;
 		private Label label_Errcount;
 		private Label label_Overcount;
@@ -82,7 +82,7 @@ namespace NewUpdater {
 		private void InitializeComponent() {
 			label_Usb_Status = new Label();
 			label_FVersion = new Label();
-			label_Series = new Label();
+			label_Serial = new Label();
 			label_Pcnt = new Label();
 			label_Errcount = new Label();
 			label_Overcount = new Label();
@@ -106,12 +106,12 @@ namespace NewUpdater {
 			label_FVersion.Size = new Size(336, 20);
 			label_FVersion.Text = "Version: ";
 			// 
-			// label_Series
+			// label_Serial
 			// 
-			label_Series.Location = new Point(12, 70);
-			label_Series.Name = "label_Series";
-			label_Series.Size = new Size(336, 20);
-			label_Series.Text = "Serial: ";
+			label_Serial.Location = new Point(12, 70);
+			label_Serial.Name = "label_Serial";
+			label_Serial.Size = new Size(336, 20);
+			label_Serial.Text = "Serial: ";
 			// 
 			// label_Pcnt
 			// 
@@ -152,7 +152,7 @@ namespace NewUpdater {
 			Controls.Add(label_Overcount);
 			Controls.Add(label_Errcount);
 			Controls.Add(label_Pcnt);
-			Controls.Add(label_Series);
+			Controls.Add(label_Serial);
 			Controls.Add(label_FVersion);
 			Controls.Add(label_Usb_Status);
 			FormBorderStyle = FormBorderStyle.FixedSingle;

@@ -384,14 +384,14 @@ namespace NewUpdater {
 					//设备状态
 					if (args.data[9] == 0x52 && args.data[10] == 0x45 && args.data[11] == 0x41 && args.data[12] == 0x44 && args.data[13] == 0x59) {
 						if (args.data[14] == 0x53 && args.data[15] == 0x45 && args.data[16] == 0x52) {
-							uint series = (UInt32)args.data[17];
-							series <<= 8;
-							series |= (UInt32)args.data[18];
-							series <<= 8;
-							series |= (UInt32)args.data[19];
-							series <<= 8;
-							series |= (UInt32)args.data[20];
-							fm.Series = String.Format("{0:X}", series);
+							uint serial = (UInt32)args.data[17];
+							serial <<= 8;
+							serial |= (UInt32)args.data[18];
+							serial <<= 8;
+							serial |= (UInt32)args.data[19];
+							serial <<= 8;
+							serial |= (UInt32)args.data[20];
+							fm.Serial = String.Format("{0:X}", serial);
 						}
 						if (args.data[21] == 0x44 && (byte)args.data[22] == 0x54) {
 							byte[] tmp = new byte[64];
@@ -512,7 +512,7 @@ namespace NewUpdater {
 		private void usb_onSpecifiedDeviceRemoved(object sender, System.EventArgs e) {
 			fm.Usb_Status = "Device Disconnected!";
 			fm.FVersion = "";
-			fm.Series = "";
+			fm.Serial = "";
 			fm.Pcnt = "";
 			fm.label_Usb_Status.BackColor = Color.Red;
 			// After a removal, the restart wait must see fresh reports or a new acknowledgement

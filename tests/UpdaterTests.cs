@@ -121,7 +121,7 @@ namespace NewUpdater.Tests {
 			StartMain();
 			WaitForLabel("label_Usb_Status", "Device Connected.");
 			Assert.Equal(Color.Green, fm.label_Usb_Status.BackColor);
-			WaitForLabel("label_Series", "Serial: 1A2B3C4D");
+			WaitForLabel("label_Serial", "Serial: 1A2B3C4D");
 			Assert.Equal("Version: V2.15", Label("label_FVersion"));
 			Assert.Equal("Pcnt: 1234", Label("label_Pcnt"));
 			Assert.Equal("Errcount: 5", Label("label_Errcount"));
@@ -132,12 +132,12 @@ namespace NewUpdater.Tests {
 		public void RemovedDeviceIsCleared() {
 			StartMain();
 			PlugDevice();
-			WaitForLabel("label_Series", "Serial: 1A2B3C4D");
+			WaitForLabel("label_Serial", "Serial: 1A2B3C4D");
 			device.Kill();
 			WaitForLabel("label_Usb_Status", "Device Disconnected!");
 			Assert.Equal(Color.Red, fm.label_Usb_Status.BackColor);
 			Assert.Equal("Version: ", Label("label_FVersion"));
-			Assert.Equal("Serial: ", Label("label_Series"));
+			Assert.Equal("Serial: ", Label("label_Serial"));
 			Assert.Equal("Pcnt: ", Label("label_Pcnt"));
 		}
 

@@ -370,8 +370,8 @@ namespace NewUpdater {
 				// Every report is counted, whatever its type. The restart wait relies on this
 				// count.
 				upackcnt++;
-				if (args.data[1] == UCMD_ADC[0] && (byte)args.data[2] == UCMD_ADC[1] && (byte)args.data[3] == UCMD_ADC[2]
-					 && (byte)args.data[4] == UCMD_ADC[3]) {//ADC值检查
+				if (args.data[1] == UCMD_ADC[0] && args.data[2] == UCMD_ADC[1] && args.data[3] == UCMD_ADC[2]
+					 && args.data[4] == UCMD_ADC[3]) {//ADC值检查
 					// The ADC value is read big-endian from bytes 5..8.
 					int cv = (int)args.data[5];
 					cv <<= 8;
@@ -393,7 +393,7 @@ namespace NewUpdater {
 							serial |= (UInt32)args.data[20];
 							fm.Serial = String.Format("{0:X}", serial);
 						}
-						if (args.data[21] == 0x44 && (byte)args.data[22] == 0x54) {
+						if (args.data[21] == 0x44 && args.data[22] == 0x54) {
 							byte[] tmp = new byte[64];
 							Array.Clear(tmp, 0, 64);
 							// The version string is at most 19 bytes and stops at the first zero
@@ -404,7 +404,7 @@ namespace NewUpdater {
 							}
 							fm.FVersion = Encoding.ASCII.GetString(tmp);
 				        }
-						if (args.data[42] == 0x4C && args.data[43] == 0x4F && (byte)args.data[44] == 0x47) {
+						if (args.data[42] == 0x4C && args.data[43] == 0x4F && args.data[44] == 0x47) {
 							UInt32 fval = 0;
 							// These three counters are little-endian, unlike the serial and ADC
 							// fields above, which are big-endian.
@@ -415,7 +415,7 @@ namespace NewUpdater {
 							fval |= (UInt32)(args.data[47]);
 							fval <<= 8;
 							fval |= (UInt32)(args.data[46]);
-							fm.Pcnt = (fval).ToString();
+							fm.Pcnt = fval.ToString();
 
 							fval = 0;
 							fval |= (UInt32)(args.data[53]);
@@ -438,8 +438,8 @@ namespace NewUpdater {
 							fm.Overcount = fval;
 						}
 					}
-				} else if (UCMD_RDAP[0] == args.data[1] && (byte)args.data[2] == UCMD_RDAP[1]
-					&& (byte)args.data[3] == UCMD_RDAP[2] && (byte)args.data[4] == UCMD_RDAP[3]) {//地址数据检查
+				} else if (UCMD_RDAP[0] == args.data[1] && args.data[2] == UCMD_RDAP[1]
+					&& args.data[3] == UCMD_RDAP[2] && args.data[4] == UCMD_RDAP[3]) {//地址数据检查
 					if (fw == null)
 						fw = new byte[128 * 992];
 					uint addr = args.data[8];
@@ -457,9 +457,9 @@ namespace NewUpdater {
 						block[addr / 32] = 1;
 						progressBar1.Value = (int)(addr * 100 / 64512);
 					}
-				} else if (UCMD_WRAP[0] == args.data[1] && (byte)args.data[2] == UCMD_WRAP[1]
-					&& (byte)args.data[3] == UCMD_WRAP[2] && (byte)args.data[4] == UCMD_WRAP[3]) {//地址数据检查
-					if (args.data[9] == 0x4f && (byte)args.data[10] == 0x4B) {
+				} else if (UCMD_WRAP[0] == args.data[1] && args.data[2] == UCMD_WRAP[1]
+					&& args.data[3] == UCMD_WRAP[2] && args.data[4] == UCMD_WRAP[3]) {//地址数据检查
+					if (args.data[9] == 0x4f && args.data[10] == 0x4B) {
 						// The acknowledged offset is little-endian, matching how bytes 5..8 are
 						// written in the WRAP request.
 						rb = args.data[8];
@@ -472,11 +472,11 @@ namespace NewUpdater {
 						// Any acknowledged write also counts as the device being ready.
 						updateready = true;
 					}
-				} else if (UCMD_KEY[0] == args.data[1] && (byte)args.data[2] == UCMD_KEY[1]
-					&& (byte)args.data[3] == UCMD_KEY[2] && (byte)args.data[4] == UCMD_KEY[3]) {
+				} else if (UCMD_KEY[0] == args.data[1] && args.data[2] == UCMD_KEY[1]
+					&& args.data[3] == UCMD_KEY[2] && args.data[4] == UCMD_KEY[3]) {
 					getkey = true;
-				} else if (UCMD_WRERR[0] == args.data[1] && (byte)args.data[2] == UCMD_WRERR[1]
-					&& (byte)args.data[3] == UCMD_WRERR[2] && (byte)args.data[4] == UCMD_WRERR[3]) {
+				} else if (UCMD_WRERR[0] == args.data[1] && args.data[2] == UCMD_WRERR[1]
+					&& args.data[3] == UCMD_WRERR[2] && args.data[4] == UCMD_WRERR[3]) {
 					wrerrcnt++;
 					uint addr = args.data[8];
 					addr <<= 8;
@@ -487,12 +487,12 @@ namespace NewUpdater {
 					addr |= args.data[5];
 					wrdone[addr / 32] = 2;
 				} else {
-					if (args.data[1] == 0x43 && (byte)args.data[2] == 0x49 && (byte)args.data[3] == 0x4E) {//CIN
+					if (args.data[1] == 0x43 && args.data[2] == 0x49 && args.data[3] == 0x4E) {//CIN
 						//CIN Rcv64 Send64 #
-					} else if (args.data[1] == 0x41 && (byte)args.data[2] == 0x44 && (byte)args.data[3] == 0x43) {//ADC
+					} else if (args.data[1] == 0x41 && args.data[2] == 0x44 && args.data[3] == 0x43) {//ADC
 						//ADC 00334E16#
 						adc = (args.data[5] << 24) | (args.data[6] << 16) | (args.data[7] << 8) | (args.data[8]);
-					} else if (args.data[1] == 0x55 && (byte)args.data[2] == 0x50 && (byte)args.data[3] == 0x47 && (byte)args.data[4] == 0x4F) {//UPGO
+					} else if (args.data[1] == 0x55 && args.data[2] == 0x50 && args.data[3] == 0x47 && args.data[4] == 0x4F) {//UPGO
 						updateready = true;
 					}
 				}

@@ -489,7 +489,7 @@ namespace NewUpdater {
 				} else {
 					if (args.data[1] == 0x43 && args.data[2] == 0x49 && args.data[3] == 0x4E) {//CIN
 						//CIN Rcv64 Send64 #
-					} else if (args.data[1] == 0x41 && args.data[2] == 0x44 && args.data[3] == 0x43) {//ADC
+					} else if (args.data[1] == UCMD_ADC[0] && args.data[2] == UCMD_ADC[1] && args.data[3] == UCMD_ADC[2]) {//ADC
 						//ADC 00334E16#
 						adc = (args.data[5] << 24) | (args.data[6] << 16) | (args.data[7] << 8) | (args.data[8]);
 					} else if (args.data[1] == 0x55 && args.data[2] == 0x50 && args.data[3] == 0x47 && args.data[4] == 0x4F) {//UPGO
